@@ -22,7 +22,7 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
     WebReference.Service_GeoEnvironWse webService = new WebReference.Service_GeoEnvironWse();
     bool useWsSubstitude = false;
 
-    private static String secret = "SHARED_SECRET_PLACEHOLDER";
+    private static String secret = "YOUR_SHARED_SECRET";
 
     protected new System.Web.Profile.DefaultProfile Profile
     {

@@ -11,7 +11,6 @@ using System.Web.UI.HtmlControls;
 using System.Security.Cryptography;
 using System.Text;
 using TextFromToFile;
-using GE_general_functions;
 using System.IO;
 using System.Data.SqlClient;
 using ConvertGPS;
@@ -37,7 +36,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
     private bool useWsSubstitude = false;
     protected string _callbackstr;
     protected string _eventArgument = "";
-    private static string secret = "REPLACE_WITH_SHARED_SECRET";
+    private static string secret = "YOUR_SHARED_SECRET";
 
     #region private functions
 

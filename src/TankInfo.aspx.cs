@@ -14,7 +14,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
     private Service_GeoEnvironWse webService = new Service_GeoEnvironWse();
     private Service_Substitute wsSubstitute = new Service_Substitute();
     protected string _eventArgument = "";
-    private static string secret = "SHARED_SECRET_PLACEHOLDER";
+    private static string secret = "YOUR_SHARED_SECRET";
     private bool useWsSubstitude;
 
     protected string _callbackstr;

@@ -33,7 +33,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 	protected HtmlGenericControl div_main;
 	protected HtmlForm form1;
 
-	static string secret = "YOUR_HASH_SECRET";
+	static string secret = "YOUR_SHARED_SECRET";
 	private static string GetMd5Hash(string input)                                          //Laves SQLen om til en 32 tegn lang kode (hash-kode)
 	{
 		MD5 md5Hash = MD5.Create();
