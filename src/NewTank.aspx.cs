@@ -153,7 +153,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
         if (args[3].Length > 0) tankFormationYear = "'" + SqlEscape(args[3]) + "'";
         if (args[7].Length > 0) tankXcoor = "'" + SqlEscape(args[7].Replace(",", ".")) + "'";
         if (args[8].Length > 0) tankYcoor = "'" + SqlEscape(args[8].Replace(",", ".")) + "'";
-        if (args[9].Length > 0) tankTotalVol = "'" + SqlEscape(args[9]) + "'";
+        if (args[9].Length > 0) tankTotalVol = "'" + SqlEscape(args[9].Replace(",", ".")) + "'";
 
         string cMapSheetTypeOfProjection = Session["MapSheetTypeOfProjection"].ToString();
         string cMapSheetTypeOfProjectionZone = Session["MapSheetTypeOfProjectionZone"].ToString();
