@@ -12,7 +12,7 @@ namespace WsGESubstitute
 
         public static string ToSqlite(string sql)
         {
-            sql = ConcatStrings(RewriteCalls(sql));
+            sql = RewriteCalls(sql);
             Match match = top.Match(sql);
             if (match.Success)
                 sql = "SELECT " + sql.Substring(match.Length) + " LIMIT " + match.Groups[1].Value;
@@ -89,7 +89,8 @@ namespace WsGESubstitute
             return null;
         }
 
-        // CONVERT(VARCHAR(10), x, 105), GETDATE() and DATEADD(day, 0, DATEDIFF(day, 0, x)).
+        // CONVERT(VARCHAR(10), x, 105), GETDATE() and DATEADD(day, 0, DATEDIFF(day, 0, x)); a '+' next to
+        // a string literal joins strings: SQLite's '||' (a numeric '+' stays).
         private static string RewriteCalls(string sql)
         {
             StringBuilder sb = new StringBuilder();
@@ -129,41 +130,10 @@ namespace WsGESubstitute
                 }
                 else
                 {
-                    sb.Append(c);
+                    bool joinsStrings = c == '+' && (sb.ToString().TrimEnd().EndsWith("'") || sql.Substring(i + 1).TrimStart().StartsWith("'"));
+                    sb.Append(joinsStrings ? "||" : c.ToString());
                     i++;
                 }
-            }
-            return sb.ToString();
-        }
-
-        // A '+' next to a string literal joins strings: SQLite's '||'. A numeric '+' stays.
-        private static string ConcatStrings(string sql)
-        {
-            StringBuilder sb = new StringBuilder();
-            int i = 0;
-            while (i < sql.Length)
-            {
-                char c = sql[i];
-                if (c == '\'')
-                {
-                    int end = EndOfLiteral(sql, i);
-                    sb.Append(sql, i, end - i);
-                    i = end;
-                    continue;
-                }
-                if (c == '+')
-                {
-                    string before = sb.ToString().TrimEnd();
-                    string after = sql.Substring(i + 1).TrimStart();
-                    if (before.EndsWith("'") || after.StartsWith("'"))
-                    {
-                        sb.Append("||");
-                        i++;
-                        continue;
-                    }
-                }
-                sb.Append(c);
-                i++;
             }
             return sb.ToString();
         }
