@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Septic.Tests;
 
-// Staff pages: Locality.aspx, NewTank.aspx, TankDetails.aspx and TankInfo.aspx.
+// Staff pages: Locality.aspx, LocalityOverview.aspx, NewTank.aspx, TankDetails.aspx and TankInfo.aspx.
 [Collection("site")]
 public class StaffTests
 {
@@ -67,6 +67,7 @@ public class StaffTests
         Assert.Contains("<span id=\"div_last_flushing_date\">I g&#229;r</span>", body);
         Assert.Contains("href=\"Locality.aspx\"", body);
         Assert.Contains("<a href=\"Pictures.aspx\">", body);
+        Assert.Contains("disabled", Regex.Match(browser.Get("TankInfo.aspx").Body, "<input[^>]*id=\"Button_SaveTank\"[^>]*>").Value);
         Assert.Equal("NewTank.aspx", browser.Post("Locality.aspx", ("Button_NewTank", "Opret ny tank")).Url);
     }
 
@@ -88,15 +89,24 @@ public class StaffTests
     }
 
     [Fact]
-    public void TankInfoSavesTheTank()
+    public void AContractorOpensSavesAndCreatesTanksFromTheOverview()
     {
-        Browser browser = site.SignIn("");
-        browser.Callback("Locality.aspx", "GetSpecificAddress:1");
-        browser.Post("Locality.aspx", ("HiddenField_tank_seq_no", "101"), ("Button_Select", ""));
-        string body = browser.Get("TankInfo.aspx").Body;
-        Assert.Equal("56,0629", Browser.Field(body, "TextBox_TankLat").Substring(0, 7));
-        Assert.Contains("disabled", Regex.Match(body, "<input[^>]*id=\"Button_SaveTank\"[^>]*>").Value);
-        Assert.Equal("Tankoplysningerne er blevet gemt.", browser.Callback("TankInfo.aspx", "GetSaveTank:Perstrup\tb\t1\t1985\t1,6\t1,8\t4,25\t9,9718\t56,0629\tVed indkørslen"));
-        Assert.Equal("4,25", Browser.Field(browser.Get("TankInfo.aspx").Body, "TextBox_TankVolume"));
+        Assert.Equal("Login.aspx", site.SignIn("").Get("LocalityOverview.aspx").Url);
+        Browser browser = site.SignIn("2");
+        string body = browser.Get("LocalityOverview.aspx").Body;
+        Assert.Contains("<option value=\"301\">Tank 301: Engvej 7, 8700 Horsens</option>", body);
+        Assert.DoesNotContain("<option value=\"101\">", body);
+        Assert.DoesNotContain("<option value=\"201\">", body);
+        (string url, body) = browser.Post("LocalityOverview.aspx", ("DropDownList_Tank", "301"), ("Button_Select", "Vis tank"));
+        Assert.Equal("TankDetails.aspx", url);
+        Assert.Contains("href=\"LocalityOverview.aspx\"", body);
+        body = browser.Get("TankInfo.aspx").Body;
+        Assert.DoesNotContain("disabled", Regex.Match(body, "<input[^>]*id=\"Button_SaveTank\"[^>]*>").Value);
+        Assert.Equal("Tankoplysningerne er blevet gemt.", browser.Callback("TankInfo.aspx", "GetSaveTank:Kingspan\tb\t3\t1990\t1,8\t2\t4,5\t9,8358\t55,8689\tBag huset"));
+        body = browser.Get("TankInfo.aspx").Body;
+        Assert.Equal("4,5", Browser.Field(body, "TextBox_TankVolume"));
+        Assert.Equal("55,868", Browser.Field(body, "TextBox_TankLat").Substring(0, 6));
+        Assert.Equal("NewTank.aspx", browser.Post("LocalityOverview.aspx", ("DropDownList_Site", "3"), ("Button_NewTank", "Opret ny tank")).Url);
+        Assert.Equal("Der blev oprettet en ny tank.<br /><a href='LocalityOverview.aspx'>Afslut</a>", browser.Callback("NewTank.aspx", "GetSaveNewTank:Uponor\tb\t2\t2020\t1\t1\t1\t9,8358\t55,8689\t1"));
     }
 }
