@@ -313,7 +313,6 @@ public partial class Locality : System.Web.UI.Page, ICallbackEventHandler
                 color = "color:Green;";
             }
         }
-        color = "color:Black;";
         return "<div class=\"" + cssClass + "\" style=\"cursor:pointer;\" onmouseover=\"OnMouseOver(this)\" onmouseout=\"OnMouseOut(this, '" + cssClass + "')\" " +
                "onclick=\"if(!windowopen()){Transfer('" + parms[0].ToString() + "');}\">" +
                "<div class=\"recordCell\" style=\"width:80px;\">" + parms[0].ToString() + "</div>" +
@@ -325,7 +324,7 @@ public partial class Locality : System.Web.UI.Page, ICallbackEventHandler
     private string CreateRecord_Route(object[] parms, string cssClass)
     {
         return "<div class=\"" + cssClass + "\" onmouseover=\"OnMouseOver(this)\" onmouseout=\"OnMouseOut(this, '" + cssClass + "')\">" +
-               "<div class=\"recordCell\" style=\"width:255px;\">" + parms[0].ToString() + "</div>" +
+               "<div class=\"recordCell\" style=\"width:255px;\">" + HttpUtility.HtmlEncode(parms[0].ToString()) + "</div>" +
                "<div class=\"recordCell\" style=\"width:100px;\">Uge " + parms[1].ToString() + " - uge " + parms[2].ToString() + "</div><br style=\"clear:both;\" /></div>";
     }
 
@@ -343,6 +342,7 @@ public partial class Locality : System.Web.UI.Page, ICallbackEventHandler
         // Step 1, calculate MD5 hash from input.
         MD5 md5 = MD5.Create();
         byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(input + secret));
+        md5.Dispose();
 
          // Step 2, convert byte array to hex string.
         StringBuilder sb = new StringBuilder();

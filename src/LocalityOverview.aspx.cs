@@ -73,7 +73,9 @@ public partial class LocalityOverview : System.Web.UI.Page
     // Create a GetMD5 hash from string.
     private static string GetMd5Hash(string input)
     {
-        byte[] hash = MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(input + secret));
+        MD5 md5 = MD5.Create();
+        byte[] hash = md5.ComputeHash(Encoding.ASCII.GetBytes(input + secret));
+        md5.Dispose();
         StringBuilder sb = new StringBuilder();
         for (int i = 0; i < hash.Length; i++)
         {

@@ -35,7 +35,8 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
         return "SELECT s.site_name, s.site_address, s.postal_codes_id, (SELECT postal_codes_name FROM postal_codes " +
             "WHERE postal_codes_id = s.postal_codes_id), m.x_coor, m.y_coor FROM site s JOIN x_site_mapsheet m ON s.site_seq_no = m.site_seq_no " +
             "AND m.coor_no = 0 JOIN mapsheet maps ON maps.mapsheet_id = m.mapsheet_id AND maps.type_of_projection = '" + cMapSheetTypeOfProjection +
-            "' WHERE s.site_seq_no = '" + SqlEscape(site_seq_no) + "'";
+            "' WHERE s.site_seq_no = '" + SqlEscape(site_seq_no) + "'" + ((Session["Contractor"] == null) ? "" :
+            " AND s.site_seq_no IN (SELECT site_seq_no FROM opc_status WHERE district_code IN (SELECT code FROM ind_district WHERE address_seq_no = " + Session["address_seq_no"].ToString() + "))");
     }
     #endregion
     void System.Web.UI.ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
@@ -105,14 +106,14 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
 
     private string GetSpecificAddress(string site_seq_no)
     {
-        Session["site_seq_no"] = site_seq_no;
         string sqlStr = Sql_Select_site_Record(site_seq_no);
         DataSet sourceDSMA = GetDataFromService(sqlStr, GetMd5Hash(sqlStr));
         object[] sourceRecordMA = sourceDSMA.Tables[0].Rows[0].ItemArray;
+        Session["site_seq_no"] = site_seq_no;
         
         string cMapSheetTypeOfProjection = Session["MapSheetTypeOfProjection"].ToString();
         string cMapSheetTypeOfProjectionZone = Session["MapSheetTypeOfProjectionZone"].ToString();
-        if (!cMapSheetTypeOfProjection.Equals("geo"))
+        if (!cMapSheetTypeOfProjection.Equals("geo", StringComparison.OrdinalIgnoreCase))
         {                   
             GPS mygps = new GPS();                    
             double eastVal = double.Parse(sourceRecordMA[4].ToString());
@@ -157,7 +158,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
 
         string cMapSheetTypeOfProjection = Session["MapSheetTypeOfProjection"].ToString();
         string cMapSheetTypeOfProjectionZone = Session["MapSheetTypeOfProjectionZone"].ToString();
-        if (!cMapSheetTypeOfProjection.Equals("geo"))
+        if (!cMapSheetTypeOfProjection.Equals("geo", StringComparison.OrdinalIgnoreCase))
         {
             if (args[7].Length > 0 && args[8].Length > 0)
             {
@@ -298,7 +299,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
 
         string cMapSheetTypeOfProjection = Session["MapSheetTypeOfProjection"].ToString();
         string cMapSheetTypeOfProjectionZone = Session["MapSheetTypeOfProjectionZone"].ToString();
-        if (!cMapSheetTypeOfProjection.Equals("geo"))
+        if (!cMapSheetTypeOfProjection.Equals("geo", StringComparison.OrdinalIgnoreCase) && args[12].Length > 0 && args[13].Length > 0)
         {
             GPS mygps = new GPS();
             double eastVal = double.Parse(args[12]);
@@ -378,6 +379,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
 
         // Convert the input string to a byte array and compute the hash.
         byte[] data = md5Hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes(input + secret));
+        md5Hash.Dispose();
 
         // Create a new Stringbuilder to collect the bytes
         // and create a string.
@@ -535,7 +537,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
         // change to lat/lng
         string cMapSheetTypeOfProjection = Session["MapSheetTypeOfProjection"].ToString();
         string cMapSheetTypeOfProjectionZone = Session["MapSheetTypeOfProjectionZone"].ToString();
-        if (!cMapSheetTypeOfProjection.Equals("geo"))
+        if (!cMapSheetTypeOfProjection.Equals("geo", StringComparison.OrdinalIgnoreCase))
         {
             GPS mygps = new GPS();
             double eastVal = double.Parse(sourceRecordMA[4].ToString());

@@ -103,7 +103,7 @@ public class PreviousFlushings : System.Web.UI.Page, System.Web.UI.ICallbackEven
                 "impeded_access_com, " +
                 "bottom_comments " +
             "FROM opc_collect_firm " +
-            "WHERE collect_seq_no = " + SqlNumber(collect_seq_no);
+            "WHERE collect_seq_no = " + SqlNumber(collect_seq_no) + " AND tank_seq_no = " + SqlNumber(Session["tank_seq_no"].ToString());
     }
 
     #endregion
@@ -147,7 +147,9 @@ public class PreviousFlushings : System.Web.UI.Page, System.Web.UI.ICallbackEven
 
     private string GetPreviousFlushing(string collect_seq_no)
     {
-        Session["collect_seq_no"] = collect_seq_no;
+        string sqlRecord = Sql_Select_opc_collect_firm_Record(collect_seq_no);
+        if (GetDataFromService(sqlRecord, GetMd5Hash(sqlRecord)).Tables[0].Rows.Count > 0)
+            Session["collect_seq_no"] = collect_seq_no;
 
         #region Inleded - Flushings
 
@@ -183,6 +185,7 @@ public class PreviousFlushings : System.Web.UI.Page, System.Web.UI.ICallbackEven
 
         // Convert the input string to a byte array and compute the hash.
         byte[] data = md5Hasher.ComputeHash(System.Text.Encoding.ASCII.GetBytes(input + secret));
+        md5Hasher.Dispose();
 
         // Create a new Stringbuilder to collect the bytes
         // and create a string.
@@ -429,14 +432,14 @@ public class PreviousFlushings : System.Web.UI.Page, System.Web.UI.ICallbackEven
 
         _callbackstr = Page.ClientScript.GetCallbackEventReference(this, "Command", "CallBackHandler", "context", "OnError", false);
 
+        if (Session["tank_seq_no"] == null)
+        {
+            Response.Redirect("~/Login.aspx");
+            return;
+        }
+
         if (!IsPostBack && !IsCallback)
         {
-            if (Session["tank_seq_no"] == null)
-            {
-                Response.Redirect("~/Login.aspx");
-                return;
-            }
-
             SetCarType();
             SetCollectType();
             SetFillDegree();

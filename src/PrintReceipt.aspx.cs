@@ -116,6 +116,7 @@ public partial class PrintReceipt : System.Web.UI.Page
     {
         System.Security.Cryptography.MD5 md5Hash = System.Security.Cryptography.MD5.Create();
         byte[] data = md5Hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes(input + secret));
+        md5Hash.Dispose();
         System.Text.StringBuilder sBuilder = new System.Text.StringBuilder();
         for (int i = 0; i < data.Length; i++)
         {

@@ -272,6 +272,7 @@ public partial class Report : System.Web.UI.Page, System.Web.SessionState.IRequi
 
         // Convert the input string to a byte array and compute the hash.
         byte[] data = md5Hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes(input + secret));
+        md5Hash.Dispose();
 
         // Create a new Stringbuilder to collect the bytes and create a string.
         System.Text.StringBuilder sBuilder = new System.Text.StringBuilder();

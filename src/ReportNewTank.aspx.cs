@@ -55,7 +55,7 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
         {
             result = GetCallBackTest();
         }
-        else if (_eventArgument.StartsWith("GetReport:"))
+        else if (_eventArgument.StartsWith("GetReport:") && Session["site_seq_no"] != null)
         {
             result = GetReport(_eventArgument.Substring("GetReport:".Length));
         }
@@ -87,6 +87,7 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
     {
         System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
         byte[] hash = md5.ComputeHash(System.Text.Encoding.ASCII.GetBytes(input + secret));
+        md5.Dispose();
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         for (int i = 0; i < hash.Length; i++)
         {
@@ -183,7 +184,7 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
         Object[] site_row = dsSite.Tables[0].Rows[0].ItemArray;
 
         //Convert x & y til wgs84!
-        if (!proj.Equals("geo"))
+        if (!proj.Equals("geo", StringComparison.OrdinalIgnoreCase))
         {
             ConvertGPS.GPS gps = new ConvertGPS.GPS();
 
@@ -338,11 +339,11 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
         String subject = ReplaceDanishLetters(GetWebSetting("09"));
         String[] split = GetWebSetting("02").Replace(" ", "").Split(',');
 
-        Boolean sended = false;
+        Boolean sended = true;
 
         for (Int32 i = 0; i < split.Length; i++)
         {
-            sended = SendMail(from, split[i], subject, body);
+            sended = SendMail(from, split[i], subject, body) && sended;
         }
         return sended;
     }

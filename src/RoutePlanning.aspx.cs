@@ -150,6 +150,8 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
     }
     private string GetDistricts(string address_seq_no)
     {
+        if (Session["Distribution"] == null)
+            address_seq_no = Session["address_seq_no"].ToString();
         Session["address_seq_no"] = address_seq_no;
 
         string sql = "SELECT ind_district.code, ind_district.name FROM ind_district WHERE ind_district.sys_type = 'o' AND ind_district.address_seq_no = " + SqlNumber(address_seq_no) + " ORDER BY ind_district.name";
@@ -172,6 +174,10 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
     }
     private string GetRoutes(string district_code, bool initRouteList)
     {
+        string sqlFirm = "SELECT code FROM ind_district WHERE code = '" + SqlText(district_code) + "' AND address_seq_no = " + SqlNumber((string)Session["address_seq_no"]);
+        if (Session["Distribution"] == null && GetDataFromService(sqlFirm, GetMd5Hash(sqlFirm)).Tables[0].Rows.Count == 0)
+            return "Ingen ruter\t0";
+
         Session["district_code"] = district_code;
 
         string sql = "SELECT route_seq_no, route_name, week_begin, week_end, (SELECT count(*) FROM ind_district_route_element WHERE ind_district_route_element.route_seq_no = ind_district_route.route_seq_no) FROM ind_district_route WHERE district_code = '" + SqlText(district_code) + "' ORDER BY week_begin, week_end, route_name";
@@ -223,7 +229,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
             object[] parms = myDataSet.Tables[0].Rows[i].ItemArray;
 
             // Konvertere UTM-koordinater til GPS.
-            if (!map_Projection.Equals("geo"))
+            if (!map_Projection.Equals("geo", StringComparison.OrdinalIgnoreCase))
             {
                 double x_coor = double.Parse(parms[1].ToString());
                 double y_coor = double.Parse(parms[2].ToString());
@@ -254,7 +260,9 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
     }
     private string GetMap(string route_seq_no)
     {
-        Session["route_seq_no"] = SqlNumber(route_seq_no);
+        string sql = "SELECT route_seq_no FROM ind_district_route WHERE route_seq_no = " + SqlNumber(route_seq_no) + " AND district_code = '" + SqlText(Session["district_code"].ToString()) + "'";
+        if (GetDataFromService(sql, GetMd5Hash(sql)).Tables[0].Rows.Count > 0)
+            Session["route_seq_no"] = SqlNumber(route_seq_no);
 
         return GetRoutes(Session["district_code"].ToString(), false);
     }
@@ -392,7 +400,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
         }
 
         return "<div class=\"" + cssClass + "\" style=\"cursor:pointer;\" onmouseover=\"OnMouseOver(this)\" onmouseout=\"OnMouseOut(this, '" + cssClass + "')\" onclick=\"if(!windowopen()){GetMap('" + parms[0].ToString() + "');}\"><div class=\"recordCell\" style=\"width:255px;\">" +
-                    parms[1].ToString() + "</div><div class=\"recordCell\" style=\"width:100px;\">Uge " + parms[2].ToString() + " - uge " + parms[3].ToString() + "</div><div class=\"recordCell\" style=\"width:30px;text-align:right;\">" +
+                    HttpUtility.HtmlEncode(parms[1].ToString()) + "</div><div class=\"recordCell\" style=\"width:100px;\">Uge " + parms[2].ToString() + " - uge " + parms[3].ToString() + "</div><div class=\"recordCell\" style=\"width:30px;text-align:right;\">" +
                     parms[4].ToString() + "</div><br style=\"clear:both;\" /></div>";
     }
     private string CreateRecord_Address(object[] parms, string cssClass)
@@ -405,6 +413,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
         MD5 md5Hash = MD5.Create();
 
         byte[] data = md5Hash.ComputeHash(Encoding.ASCII.GetBytes(input + secret));
+        md5Hash.Dispose();
 
         StringBuilder sBuilder = new StringBuilder();
 

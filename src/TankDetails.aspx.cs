@@ -32,6 +32,7 @@ public partial class TankDetails : System.Web.UI.Page
         // The hash covers the SQL text followed by the shared secret, so it only matches if the
         // service hashes the exact same string with the same secret.
         byte[] data = md5Hash.ComputeHash(Encoding.ASCII.GetBytes(input + secret));
+        md5Hash.Dispose();
 
         StringBuilder sBuilder = new StringBuilder();
         

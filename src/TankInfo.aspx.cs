@@ -38,7 +38,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
         {
             return GetCallBackTest();
         }
-        else if (_eventArgument.StartsWith("GetSaveTank:"))
+        else if (_eventArgument.StartsWith("GetSaveTank:") && Session["Distribution"] == null)
         {
             return GetSaveTank(_eventArgument.Substring("GetSaveTank:".Length));
         }
@@ -100,7 +100,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
         string zone = Session["MapSheetTypeOfProjectionZone"].ToString();
         
         #region Beregn UTM koordinater hvis det er lat/lng som er indtastet
-        if (!projection.Equals("geo") && values[7].Length > 0 && values[8].Length > 0)
+        if (!projection.Equals("geo", StringComparison.OrdinalIgnoreCase) && values[7].Length > 0 && values[8].Length > 0)
         {
             GPS gps = new GPS();
             double x;
@@ -179,6 +179,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
         MD5 md5Hash = MD5.Create();
 
         byte[] data = md5Hash.ComputeHash(ASCIIEncoding.ASCII.GetBytes(input + secret));
+        md5Hash.Dispose();
 
         StringBuilder sBuilder = new StringBuilder();
 
@@ -317,7 +318,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
 
         #region Convert coordinates
         #region Site Coordinates
-        if (!projection.Equals("geo"))
+        if (!projection.Equals("geo", StringComparison.OrdinalIgnoreCase))
         {
             double northing = double.Parse(row[10].ToString());
             double easting = double.Parse(row[11].ToString());
@@ -381,7 +382,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
         {
             #region Convert coordinates
             object[] otherRow = ds.Tables[0].Rows[i].ItemArray;
-            if (!projection.Equals("geo"))
+            if (!projection.Equals("geo", StringComparison.OrdinalIgnoreCase))
             {
                 double northing = double.Parse(otherRow[0].ToString());
                 double easting = double.Parse(otherRow[1].ToString());

@@ -39,6 +39,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 		MD5 md5Hash = MD5.Create();
 		// Convert the input string to a byte array and compute the hash.
 		byte[] hashed = md5Hash.ComputeHash(System.Text.Encoding.ASCII.GetBytes(input + secret));
+		md5Hash.Dispose();
 		// Create a new Stringbuilder to collect the bytes and create a string.
 		StringBuilder sb = new StringBuilder();
 		// Loop through each byte of the hashed data and format each one as a hexadecimal string.
@@ -163,7 +164,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 	private int GetVersionAsInt(string strVersion)
 	{
 		string[] versionNumbers = strVersion.Split('.');
-		return int.Parse(versionNumbers[0] + versionNumbers[1] + versionNumbers[2]);
+		return int.Parse(versionNumbers[0]) * 1000000 + int.Parse(versionNumbers[1]) * 1000 + int.Parse(versionNumbers[2]);
 	}
 
 
@@ -591,7 +592,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 			for (int i = 0; i < commonDataSet.Tables[0].Rows.Count; i++)
 			{
 				object[] objs = commonDataSet.Tables[0].Rows[i].ItemArray;
-				if (!strMapSheetProj.Equals("geo"))
+				if (!strMapSheetProj.Equals("geo", StringComparison.OrdinalIgnoreCase))
 				{
 					double utmEastM = double.Parse(objs[1].ToString());
 					double utmNorthM = double.Parse(objs[2].ToString());
@@ -612,7 +613,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 				for (int i = 0; i < tankDataSet.Tables[0].Rows.Count; i++)
 				{
 					object[] objs = tankDataSet.Tables[0].Rows[i].ItemArray;
-					if (!strMapSheetProj.Equals("geo"))
+					if (!strMapSheetProj.Equals("geo", StringComparison.OrdinalIgnoreCase))
 					{
 						double utmEastM = double.Parse(objs[3].ToString());
 						double utmNorthM = double.Parse(objs[4].ToString());

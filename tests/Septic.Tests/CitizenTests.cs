@@ -66,6 +66,9 @@ public class CitizenTests
         Browser browser = new Browser(site.BaseUrl);
         Assert.Contains("id=\"div_error\" class=\"error\" style=\"display:block; color:red\"", browser.Get("Message.aspx").Body);
         Assert.Contains("id=\"div_error\" class=\"error\" style=\"display:block; color:red\"", browser.Get("ReportNewTank.aspx").Body);
+        site.ClearMails();
+        Assert.Equal("Error in callback", browser.Callback("ReportNewTank.aspx", "GetReport:Karen Skov\tSkovvejen 12\t8660\tSkanderborg\t20304050\tkaren@example.dk\tWavin\tPlasttank\t2015\t1,2\t1,5\t2,5\t9,97\t56,06\t"));
+        Assert.Empty(site.Mails());
     }
 
     [Fact]

@@ -68,6 +68,7 @@ public class StaffTests
         Assert.Contains("href=\"Locality.aspx\"", body);
         Assert.Contains("<a href=\"Pictures.aspx\">", body);
         Assert.Contains("disabled", Regex.Match(browser.Get("TankInfo.aspx").Body, "<input[^>]*id=\"Button_SaveTank\"[^>]*>").Value);
+        Assert.Equal("Error in callback", browser.Callback("TankInfo.aspx", "GetSaveTank:Kingspan\tb\t3\t1990\t1,8\t2\t4,5\t\t\t"));
         Assert.Equal("NewTank.aspx", browser.Post("Locality.aspx", ("Button_NewTank", "Opret ny tank")).Url);
     }
 
@@ -107,6 +108,10 @@ public class StaffTests
         Assert.Equal("4,5", Browser.Field(body, "TextBox_TankVolume"));
         Assert.Equal("55,868", Browser.Field(body, "TextBox_TankLat").Substring(0, 6));
         Assert.Equal("NewTank.aspx", browser.Post("LocalityOverview.aspx", ("DropDownList_Site", "3"), ("Button_NewTank", "Opret ny tank")).Url);
-        Assert.Equal("Der blev oprettet en ny tank.<br /><a href='LocalityOverview.aspx'>Afslut</a>", browser.Callback("NewTank.aspx", "GetSaveNewTank:Uponor\tb\t2\t2020\t1\t1\t1\t9,8358\t55,8689\t1"));
+        Assert.DoesNotContain("Skovvejen", browser.Post("NewTank.aspx", ("__CALLBACKID", "__Page"), ("__CALLBACKPARAM", "GetSpecificAddress:1")).Body);
+        site.ClearMails();
+        Assert.Equal("Der blev oprettet en ny tank.<br /><a href='LocalityOverview.aspx'>Afslut</a>", browser.Callback("NewTank.aspx", "GetSaveNewTank:Roth\tb\t2\t2020\t1\t1\t1\t\t\t1"));
+        Assert.Equal("3", site.Db("SELECT site_seq_no FROM opc_tank WHERE manufactor = 'Roth'"));
+        Assert.Equal(2, site.Mails().Length);
     }
 }

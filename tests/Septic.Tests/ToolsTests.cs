@@ -46,8 +46,10 @@ public class ToolsTests
         Assert.Contains("<div class=\"recordMark\" style=\"cursor:pointer;\" onmouseover=\"OnMouseOver(this)\" onmouseout=\"OnMouseOut(this, 'recordMark')\" onclick=\"GetPreviousFlushing(1001)\">", parts[0]);
         string date = DateTime.Now.AddDays(-400).ToString("dd-MM-yyyy");
         Assert.Equal(new[] { date, "09:15", "2", "1" }, parts[1..5]);
+        Assert.Equal(date, browser.Callback("PreviousFlushings.aspx", "GetPreviousFlushing:1004").Split('\t')[1]);
         Assert.Contains("<td>T&oslash;mt den</td><td>" + date + "</td>", browser.Get("PrintReceipt.aspx?print=single").Body);
         Assert.Contains("Ingen tømninger!", AtTank("1", "102").Get("PreviousFlushings.aspx").Body.Replace("&#248;", "ø"));
+        Assert.Equal("Login.aspx", new Browser(site.BaseUrl).Post("PreviousFlushings.aspx", ("__EVENTTARGET", ""), ("__CALLBACKID", "__Page"), ("__CALLBACKPARAM", "GetPreviousFlushing:1001")).Url);
     }
 
     [Fact]
@@ -61,6 +63,9 @@ public class ToolsTests
         Assert.Matches(@"^2\$2£9\.98\d+£56\.06\d+£.*£0\$1£9\.97\d+£56\.06\d+£", parts[4]);
         Assert.Contains("Skovvejen 12", parts[5]);
         Assert.Equal(new[] { "1", "D2", "Horsens Syd", "Ingen ruter", "0" }, browser.Callback("RoutePlanning.aspx", "GetDistricts:2").Split('\t'));
+        Browser firm = site.SignIn("2");
+        Assert.Equal(new[] { "1", "D2", "Horsens Syd", "Ingen ruter", "0" }, firm.Callback("RoutePlanning.aspx", "GetDistricts:1").Split('\t'));
+        Assert.Equal("Ingen ruter\t0", firm.Callback("RoutePlanning.aspx", "GetRoutes:D1"));
     }
 
     [Fact]
@@ -70,12 +75,18 @@ public class ToolsTests
         browser.Callback("RoutePlanning.aspx", "GetDistricts:1");
         Assert.Equal("0", browser.Callback("RoutePlanning.aspx", "GetAddresses:1\t8660"));
         Assert.Equal("2\t2\tBakkevej 3, 8660 Skanderborg\t1\tSkovvejen 12, 8660 Skanderborg", browser.Callback("RoutePlanning.aspx", "GetAddresses:0\t8660"));
-        Assert.Contains("Efterårsrute", browser.Callback("RoutePlanning.aspx", "GetRouteSave:create\tEfterårsrute\t40\t42\t1\t2"));
+        Assert.Contains("Efter&#229;rsrute", browser.Callback("RoutePlanning.aspx", "GetRouteSave:create\tEfterårsrute\t40\t42\t1\t2"));
         Assert.Equal("Efterårsrute\t40\t42\t1\t2\tBakkevej 3, 8660 Skanderborg", browser.Callback("RoutePlanning.aspx", "GetRouteElements:"));
         browser.Callback("RoutePlanning.aspx", "GetRouteSave:update\tVinterrute\t50\t52\t2\t1\t2");
         Assert.Equal("Vinterrute\t50\t52\t2\t2\tBakkevej 3, 8660 Skanderborg\t1\tSkovvejen 12, 8660 Skanderborg", browser.Callback("RoutePlanning.aspx", "GetRouteElements:"));
         Assert.DoesNotContain("Vinterrute", browser.Callback("RoutePlanning.aspx", "GetRouteDelete:"));
         Assert.Equal("0", site.Db("SELECT count(*) FROM ind_district_route WHERE route_name = 'Vinterrute'"));
+        Browser firm = site.SignIn("2");
+        firm.Callback("RoutePlanning.aspx", "GetDistricts:2");
+        Assert.Contains(">Nord &amp; Syd</div>", firm.Callback("RoutePlanning.aspx", "GetRouteSave:create\tNord & Syd\t10\t11\t0"));
+        firm.Callback("RoutePlanning.aspx", "GetMap:1");
+        Assert.Equal("Nord & Syd\t10\t11\t0", firm.Callback("RoutePlanning.aspx", "GetRouteElements:"));
+        firm.Callback("RoutePlanning.aspx", "GetRouteDelete:");
     }
 
     [Fact]
