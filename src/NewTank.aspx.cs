@@ -554,8 +554,8 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
 
     private void SetGoogleMapsScript()
     {
-        string siteWwwDomain = GetWebSetting("11");
-        string googleMapSrc = "<script src='" + ((this.Page.Request.IsSecureConnection) ? "https" : "http") + "://maps.google.com/maps?file=api&amp;v=2&amp;key=" + siteWwwDomain + "' type='text/javascript'></script>";
+        string apiKey = GetWebSetting("11");
+        string googleMapSrc = "<script src='" + ((this.Page.Request.IsSecureConnection) ? "https" : "http") + "://maps.google.com/maps?file=api&amp;v=2&amp;key=" + apiKey + "' type='text/javascript'></script>";
         this.Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "googleSource", googleMapSrc);
     }
 

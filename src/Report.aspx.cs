@@ -355,8 +355,8 @@ public partial class Report : System.Web.UI.Page, System.Web.SessionState.IRequi
     }
     private void SetOperators()
     {
-        string sql_selectDistricts = "SELECT o.op_id, a.address_name + ' - ' + COALESCE(o.ref_name, o.username) FROM opc_operator o JOIN addresses a ON a.address_seq_no = o.address_seq_no WHERE o.address_seq_no IN (SELECT address_seq_no FROM ind_district) ORDER BY a.address_name, COALESCE(o.ref_name, o.username)";
-        DataSet DSOperators = GetDataFromService(sql_selectDistricts, GetMd5Hash(sql_selectDistricts));
+        string sql_selectOperators = "SELECT o.op_id, a.address_name + ' - ' + COALESCE(o.ref_name, o.username) FROM opc_operator o JOIN addresses a ON a.address_seq_no = o.address_seq_no WHERE o.address_seq_no IN (SELECT address_seq_no FROM ind_district) ORDER BY a.address_name, COALESCE(o.ref_name, o.username)";
+        DataSet DSOperators = GetDataFromService(sql_selectOperators, GetMd5Hash(sql_selectOperators));
 
         DropDownList_Report2_ExecutedBy.Items.Add(new System.Web.UI.WebControls.ListItem("alle", "null"));
 

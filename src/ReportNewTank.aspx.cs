@@ -213,13 +213,13 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
         String sql = "SELECT tank_type, tank_type_name " +
                      "FROM opc_tank_type " +
                      "ORDER BY tank_type";
-        DataSet dsSite = GetDataFromService(sql, GetMd5Hash(sql));
+        DataSet dsTankType = GetDataFromService(sql, GetMd5Hash(sql));
 
         DropDownList_TankTanktype.Items.Add(new ListItem("<Vælg tanktype>", "null"));
-        for (Int32 i = 0; i < dsSite.Tables[0].Rows.Count; i++)
+        for (Int32 i = 0; i < dsTankType.Tables[0].Rows.Count; i++)
         {
-            Object[] site_row = dsSite.Tables[0].Rows[i].ItemArray;
-            DropDownList_TankTanktype.Items.Add(new ListItem(site_row[1].ToString(), site_row[0].ToString()));
+            Object[] tank_type_row = dsTankType.Tables[0].Rows[i].ItemArray;
+            DropDownList_TankTanktype.Items.Add(new ListItem(tank_type_row[1].ToString(), tank_type_row[0].ToString()));
         }
     }
 

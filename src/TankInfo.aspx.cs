@@ -320,9 +320,9 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
         #region Site Coordinates
         if (!projection.Equals("geo", StringComparison.OrdinalIgnoreCase))
         {
-            double northing = double.Parse(row[10].ToString());
-            double easting = double.Parse(row[11].ToString());
-            LatLng result = gps.ToLatLng(new UTM(easting, northing, Convert.ToInt32(zone)));
+            double easting = double.Parse(row[10].ToString());
+            double northing = double.Parse(row[11].ToString());
+            LatLng result = gps.ToLatLng(new UTM(northing, easting, Convert.ToInt32(zone)));
 
             row[10] = result.Longitude.ToString();
             row[11] = result.Latitude.ToString();
@@ -330,9 +330,9 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
             #region Comput lat lon fra UTM koordinat evt.
             if (row[7].ToString().Length > 0 && row[8].ToString().Length > 0)
             {
-                northing = double.Parse(row[7].ToString());
-                easting = double.Parse(row[8].ToString());
-                result = gps.ToLatLng(new UTM(easting, northing, Convert.ToInt32(zone)));
+                easting = double.Parse(row[7].ToString());
+                northing = double.Parse(row[8].ToString());
+                result = gps.ToLatLng(new UTM(northing, easting, Convert.ToInt32(zone)));
 
                 row[7] = result.Longitude.ToString();
                 row[8] = result.Latitude.ToString();
@@ -384,9 +384,9 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
             object[] otherRow = ds.Tables[0].Rows[i].ItemArray;
             if (!projection.Equals("geo", StringComparison.OrdinalIgnoreCase))
             {
-                double northing = double.Parse(otherRow[0].ToString());
-                double easting = double.Parse(otherRow[1].ToString());
-                LatLng result = gps.ToLatLng(new UTM(easting, northing, Convert.ToInt32(zone)));
+                double easting = double.Parse(otherRow[0].ToString());
+                double northing = double.Parse(otherRow[1].ToString());
+                LatLng result = gps.ToLatLng(new UTM(northing, easting, Convert.ToInt32(zone)));
                 otherRow[0] = result.Longitude.ToString();
                 otherRow[1] = result.Latitude.ToString();
             }

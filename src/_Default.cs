@@ -222,18 +222,18 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 
 	private bool IsCurrentDBVersionSufficient(string currentDBVersion, string requiredDBVersion)
 	{
-		int[] actualVersion = GetDBVersionAsIntArray(requiredDBVersion);
-		int[] minimumVersion = GetDBVersionAsIntArray(currentDBVersion);
+		int[] requiredVersion = GetDBVersionAsIntArray(requiredDBVersion);
+		int[] currentVersion = GetDBVersionAsIntArray(currentDBVersion);
 
 		for (int x = 0; x < 4; x++)
 		{
-			if (actualVersion[x] != minimumVersion[x])
+			if (requiredVersion[x] != currentVersion[x])
 			{
-				if (actualVersion[x] > minimumVersion[x])
+				if (requiredVersion[x] > currentVersion[x])
 				{
 					return false;
 				}
-				if (actualVersion[x] < minimumVersion[x])
+				if (requiredVersion[x] < currentVersion[x])
 				{
 					return true;
 				}
