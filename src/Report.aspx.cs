@@ -193,8 +193,8 @@ public partial class Report : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         string[] arrayOfParameters = arguments.Split("\t".ToCharArray());
 
-        string sql_select_sitery_records = Sql_Report1_Select_site_Records(arrayOfParameters[0], arrayOfParameters[1], arrayOfParameters[2], arrayOfParameters[3]);
-        DataSet DSsite = GetDataFromService(sql_select_sitery_records, GetMd5Hash(sql_select_sitery_records));
+        string sql_select_site_records = Sql_Report1_Select_site_Records(arrayOfParameters[0], arrayOfParameters[1], arrayOfParameters[2], arrayOfParameters[3]);
+        DataSet DSsite = GetDataFromService(sql_select_site_records, GetMd5Hash(sql_select_site_records));
 
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         if (DSsite.Tables[0].Rows.Count == 0)
@@ -225,8 +225,8 @@ public partial class Report : System.Web.UI.Page, System.Web.SessionState.IRequi
     {
         string[] arrayOfParameters = arguments.Split("\t".ToCharArray());
 
-        string sql_select_sitery_records = Sql_Report2_Select_site_Records(arrayOfParameters[0], arrayOfParameters[1], arrayOfParameters[2], arrayOfParameters[3], arrayOfParameters[4]);
-        DataSet DSsite = GetDataFromService(sql_select_sitery_records, GetMd5Hash(sql_select_sitery_records));
+        string sql_select_site_records = Sql_Report2_Select_site_Records(arrayOfParameters[0], arrayOfParameters[1], arrayOfParameters[2], arrayOfParameters[3], arrayOfParameters[4]);
+        DataSet DSsite = GetDataFromService(sql_select_site_records, GetMd5Hash(sql_select_site_records));
 
         System.Text.StringBuilder sb = new System.Text.StringBuilder();
         if (DSsite.Tables[0].Rows.Count == 0)
@@ -344,13 +344,13 @@ public partial class Report : System.Web.UI.Page, System.Web.SessionState.IRequi
 
     private void SetDates()
     {
-        string year_join = DateTime.Now.Year.ToString();
+        string year = DateTime.Now.Year.ToString();
         string dateNow = DateTime.Now.ToString("dd-MM-yyyy");
 
-        TextBox_Report1_DateBegin.Text = "01-01-" + year_join;
+        TextBox_Report1_DateBegin.Text = "01-01-" + year;
         TextBox_Report1_DateEnd.Text = dateNow;
 
-        TextBox_Report2_DateBegin.Text = "01-01-" + year_join;
+        TextBox_Report2_DateBegin.Text = "01-01-" + year;
         TextBox_Report2_DateEnd.Text = dateNow;
     }
     private void SetOperators()

@@ -328,9 +328,9 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
         string save_routeName = getParms[1];
         string save_week_begin = getParms[2];
         string save_week_end = getParms[3];
-        int save_siteSeq = Int32.Parse(getParms[4]);
-        string[] save_routeElements = new string[save_siteSeq];
-        for (int i = 0; i < save_siteSeq; i++)
+        int save_siteCount = Int32.Parse(getParms[4]);
+        string[] save_routeElements = new string[save_siteCount];
+        for (int i = 0; i < save_siteCount; i++)
         {
             save_routeElements[i] = getParms[i + 5];
         }
@@ -340,7 +340,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
         // Opret/opdater...
         if (getParms[0].Equals("create"))
         {
-            sqlArr = new string[save_siteSeq + 1];
+            sqlArr = new string[save_siteCount + 1];
 
             // Hent nyt ID til rute.
             string[] tabels = { "ind_district_route" };
@@ -357,7 +357,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
         }
         else
         {
-            sqlArr = new string[save_siteSeq + 2];
+            sqlArr = new string[save_siteCount + 2];
 
             // Opret Sql.
             sqlArr[0] = Sql_Update_ind_district_route_Record(save_routeName, save_week_begin, save_week_end);
@@ -572,11 +572,11 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
     {
         for (int i = 0; i < 53; i++)
         {
-            string dayNr = (i + 1).ToString();
-            if (i + 1 < 10) { dayNr = "0" + (i + 1).ToString(); }
+            string weekNr = (i + 1).ToString();
+            if (i + 1 < 10) { weekNr = "0" + (i + 1).ToString(); }
 
-            this.DropDownList_WeekBegin.Items.Add(new ListItem(dayNr, dayNr));
-            this.DropDownList_WeekEnd.Items.Add(new ListItem(dayNr, dayNr));
+            this.DropDownList_WeekBegin.Items.Add(new ListItem(weekNr, weekNr));
+            this.DropDownList_WeekEnd.Items.Add(new ListItem(weekNr, weekNr));
         }
     }
 

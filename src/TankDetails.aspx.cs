@@ -108,9 +108,9 @@ public partial class TankDetails : System.Web.UI.Page
         // The query assumes the tank row exists. An unknown tank_seq_no has no Rows[0] and throws.
         DataRow myRow = dsData.Tables[0].Rows[0];
 
-        object[] fileValues = myRow.ItemArray;
+        object[] rowValues = myRow.ItemArray;
 
-        tankLastFlushing = fileValues[2].ToString();
+        tankLastFlushing = rowValues[2].ToString();
         // "Aldrig" is the COALESCE fallback in the query. Both literals must stay identical, or
         // the date parse runs on it and throws.
         if (tankLastFlushing != "Aldrig")
@@ -139,7 +139,7 @@ public partial class TankDetails : System.Web.UI.Page
         }
        
         // Shorten long address
-        string address = fileValues[3].ToString();
+        string address = rowValues[3].ToString();
         // Cutting to 32 characters and adding "..." keeps the result at most 35, the same limit as
         // the check.
         if (address.Length > 35) 
@@ -147,8 +147,8 @@ public partial class TankDetails : System.Web.UI.Page
             address = address.Substring(0, 32) + "...";
         }
 
-        div_tank_seq_no.InnerText = fileValues[0].ToString();
-        div_tank_type_name.InnerText = fileValues[1].ToString();
+        div_tank_seq_no.InnerText = rowValues[0].ToString();
+        div_tank_type_name.InnerText = rowValues[1].ToString();
         div_last_flushing_date.InnerText = tankLastFlushing;
         div_address.InnerText = address;
     }
@@ -197,9 +197,9 @@ public partial class TankDetails : System.Web.UI.Page
                + "WHERE module_code = 'SEPTIK' AND settings_code = '" + (settings_code ?? "").Replace("'", "''") + "'";
 
         DataSet dsData = GetDataFromService(strSql, GetMd5Hash(strSql));
-        object[] fileValues = dsData.Tables[0].Rows[0].ItemArray;
+        object[] rowValues = dsData.Tables[0].Rows[0].ItemArray;
 
-        return fileValues[0].ToString();
+        return rowValues[0].ToString();
     }
 
     protected void Page_Load(object sender, EventArgs e)

@@ -556,7 +556,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 		try
 		{
 			bool showTankMarkers = true;
-			int nu = tankDataSet.Tables[0].Rows.Count;
+			int tankCount = tankDataSet.Tables[0].Rows.Count;
 			for (int i = 0; i < tankDataSet.Tables[0].Rows.Count; i++)
 			{
 				if (tankDataSet.Tables[0].Rows[i].ItemArray[3].ToString().Length == 0)
@@ -568,7 +568,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 			StringBuilder strBuilder = new StringBuilder();
 			if (showTankMarkers)
 			{
-				strBuilder.Append((1 + nu).ToString());
+				strBuilder.Append((1 + tankCount).ToString());
 			}
 			else
 			{
