@@ -510,8 +510,8 @@ public partial class Locality : System.Web.UI.Page, ICallbackEventHandler
     private void SetTopImage()
     {
         // Theming Images
-        string d = GetWebSetting("14");
-        if (d == "b") // Bundfældningstank
+        string imageType = GetWebSetting(WebSettings.SEPTIK.Image);
+        if (imageType == "b") // Bundfældningstank
         {
             this.Title = "GeoEnviron WEB - Tømning af bundfældningstanke";
             div_image.Attributes.Add("style", "width:902px; height:96px; font-family:Verdana; font-size:8pt; background-image:url(" + "Septic_bf.jpg" + ");");

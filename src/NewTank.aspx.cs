@@ -561,8 +561,8 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
 
     private void SetTopImage()
     {
-        string contractor = GetWebSetting("14");
-        if (contractor == "b")
+        string imageType = GetWebSetting(WebSettings.SEPTIK.Image);
+        if (imageType == "b")
         {
             this.Title = "GeoEnviron WEB - Tømning af bundfældningstanke";
             div_image.Attributes.Add("style", "width:902px; height:96px; font-family:Verdana; font-size:8pt; background-image:url(Septic_bf.jpg);");
@@ -593,7 +593,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
         else
         {
             // Set Web Service client Policy to 'Signing'
-            ((Microsoft.Web.Services3.WebServicesClientProtocol)webService).SetPolicy("Signing");
+            webService.SetPolicy("Signing");
 
         }
         // koden der skal kaldes for at igangsætte callback. Første param er det objekt der skal modtage svaret, og andet param er metodens navn som skal kaldes

@@ -403,7 +403,7 @@ public partial class Report : System.Web.UI.Page, System.Web.SessionState.IRequi
     }
     private void SetTopImage()
     {
-        string image_string = GetWebSetting(WebSettings.SEPTIK.Image.ToString());
+        string image_string = GetWebSetting(WebSettings.SEPTIK.Image);
         if (image_string == "b")
         {
             this.Title = "GeoEnviron WEB - Tømning af bundfældningstanke";

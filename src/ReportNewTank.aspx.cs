@@ -232,7 +232,7 @@ public partial class ReportNewTank : System.Web.UI.Page, IRequiresSessionState, 
 
     private void SetTopImage()
     {
-        string image_type = GetWebSetting("14");
+        string image_type = GetWebSetting(WebSettings.SEPTIK.Image);
         if (image_type == "b")
         {
             this.Title = "GeoEnviron WEB - Tømning af bundfældningstanke";

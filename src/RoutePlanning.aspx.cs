@@ -537,7 +537,7 @@ public class RoutePlanning : System.Web.UI.Page, System.Web.SessionState.IRequir
     }
     private void SetTopImage()
     {
-        string projektType = GetWebSetting("14");
+        string projektType = GetWebSetting(WebSettings.SEPTIK.Image);
 
         if (projektType == "b")
         {

@@ -181,7 +181,7 @@ public partial class TankDetails : System.Web.UI.Page
     {
         // Settings code "14" with value "b" selects the settling tank title and banner. Any other
         // value keeps the page defaults.
-        if ((GetWebSetting("14")) == "b") 
+        if (GetWebSetting(WebSettings.SEPTIK.Image) == "b")
         {
             Title = "GeoEnviron WEB - Tømning af bundfældningstanke";
             div_image.Attributes.Add("style", "width:902px; height:96px; font-family:Verdana; font-size:8pt; background-image:url(Septic_bf.jpg);");

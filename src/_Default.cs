@@ -371,7 +371,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 
 	private void SetTopImage()
 	{
-		string captionText = GetWebSetting("14");
+		string captionText = GetWebSetting(WebSettings.SEPTIK.Image);
 		if (captionText == "b")
 		{
 			this.Title = "GeoEnviron WEB - Tømning af bundfældningstanke";
@@ -596,7 +596,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 				{
 					double utmEastM = double.Parse(objs[1].ToString());
 					double utmNorthM = double.Parse(objs[2].ToString());
-					ConvertGPS.LatLng pVal = gps.ToLatLng(new ConvertGPS.UTM(utmNorthM, utmEastM, int.Parse(strMapSheetZone), (ConvertGPS.UTMLat)0));
+					ConvertGPS.LatLng pVal = gps.ToLatLng(new ConvertGPS.UTM(utmNorthM, utmEastM, int.Parse(strMapSheetZone), ConvertGPS.UTMLat.Default));
 					objs[1] = pVal.Longitude.ToString();
 					objs[2] = pVal.Latitude.ToString();
 				}
@@ -617,7 +617,7 @@ public class _Default : System.Web.UI.Page, ICallbackEventHandler, IRequiresSess
 					{
 						double utmEastM = double.Parse(objs[3].ToString());
 						double utmNorthM = double.Parse(objs[4].ToString());
-						ConvertGPS.LatLng pVal = gps.ToLatLng(new ConvertGPS.UTM(utmNorthM, utmEastM, int.Parse(strMapSheetZone), (ConvertGPS.UTMLat)0));
+						ConvertGPS.LatLng pVal = gps.ToLatLng(new ConvertGPS.UTM(utmNorthM, utmEastM, int.Parse(strMapSheetZone), ConvertGPS.UTMLat.Default));
 						objs[3] = pVal.Longitude.ToString();
 						objs[4] = pVal.Latitude.ToString();
 					}
