@@ -254,15 +254,12 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
 
     private void SetCollectSettle()
     {
-        #region
         DropDownList_TankCollectSettle.Items.Add(new ListItem("Bundfældningstank", "b"));
         DropDownList_TankCollectSettle.Items.Add(new ListItem("Samletank", "s"));
-        #endregion
     }
 
     private void SetTankType()
     {
-        #region
         string sql =
             "SELECT " +
                 "opc_tank_type.tank_type, " +
@@ -278,12 +275,10 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
             object[] row = ds.Tables[0].Rows[i].ItemArray;
             DropDownList_TankTanktype.Items.Add(new ListItem(row[1].ToString(), row[0].ToString()));
         }
-        #endregion
     }
 
     private void SetTankInfo()
     {
-        #region
         string projection = Session["MapSheetTypeOfProjection"].ToString();
         string zone = Session["MapSheetTypeOfProjectionZone"].ToString();
         GPS gps = new GPS();
@@ -314,7 +309,6 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
                 "t.tank_seq_no = " + Session["tank_seq_no"].ToString();
 
         object[] row = GetDataFromService(sql, GetMd5Hash(sql)).Tables[0].Rows[0].ItemArray;
-        #endregion
 
         #region Convert coordinates
         #region Site Coordinates
@@ -344,7 +338,6 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
 
 
 
-        #region
         TextBox_TankManufactor.Text = row[0].ToString();
         DropDownList_TankCollectSettle.SelectedValue = row[1].ToString();
         DropDownList_TankTanktype.SelectedValue = row[2].ToString();
@@ -358,9 +351,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
 
         HiddenField_SiteLng.Value = row[10].ToString().Replace(",", ".");
         HiddenField_SiteLat.Value = row[11].ToString().Replace(",", ".");
-        #endregion
 
-        #region
         sql =
             "SELECT " +
                 "t.x_coor, " +
@@ -372,9 +363,7 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
                 "t.x_coor IS NOT NULL AND " +
                 "t.y_coor IS NOT NULL AND " +
                 "t.site_seq_no = (SELECT x.site_seq_no FROM opc_tank x WHERE x.tank_seq_no = " + Session["tank_seq_no"].ToString() + ")";
-        #endregion
 
-        #region
         DataSet ds = GetDataFromService(sql, GetMd5Hash(sql));
 
         string otherTanks = ds.Tables[0].Rows.Count.ToString();
@@ -394,7 +383,6 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
             otherTanks += "$" + otherRow[0].ToString().Replace(",", ".") + "£" + otherRow[1].ToString().Replace(",", ".");
         }
         HiddenField_OtherTankLngLat.Value = otherTanks;
-        #endregion
     }
 
     private void SetGoogleMapsScript()
@@ -422,7 +410,6 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        #region
         if (ConfigurationManager.AppSettings["UseWsSubstitude"] == "true")
         {
             useWsSubstitude = true;
@@ -434,11 +421,9 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
 
         this._callbackstr = this.Page.ClientScript.GetCallbackEventReference(this,
                 "Command", "CallBackHandler", "context", "OnError", false);
-        #endregion
 
         if (!IsPostBack && !IsCallback)
         {
-            #region
             SetGoogleMapsScript();
             SetCollectSettle();
             SetTankType();
@@ -448,7 +433,6 @@ public partial class TankInfo : System.Web.UI.Page, System.Web.SessionState.IReq
             {
                 Button_SaveTank.Disabled = true;
             }
-            #endregion
         }
     }
 }
