@@ -185,8 +185,8 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
         if (args[5].Length > 0) systemDepth = "'" + SqlEscape(args[5].Replace(",", ".")) + "'";
 
         // Dannelse af Sql-string
-        string[] returnArray = new string[2];
-        returnArray[0] = "INSERT INTO opc_tank(" +
+        string[] sqlArray = new string[2];
+        sqlArray[0] = "INSERT INTO opc_tank(" +
             "tank_seq_no, " +
             "site_seq_no, " +
             "collect_settle, " +
@@ -211,7 +211,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
             "NULL, " +
             tankCreated + ", " +
             tankCreatedby;
-        returnArray[1] = "INSERT INTO opc_collect_system(" +
+        sqlArray[1] = "INSERT INTO opc_collect_system(" +
             "tank_seq_no, " +
             "collect_system, " +
             "com_collect_system, " +
@@ -235,7 +235,7 @@ public partial class NewTank : System.Web.UI.Page, System.Web.UI.ICallbackEventH
             tankCreated + ", " +
             tankCreatedby;
 
-        int updateStatus = SetMultipleDataToService(returnArray, GetMd5Hash(returnArray[0] + returnArray[1]));
+        int updateStatus = SetMultipleDataToService(sqlArray, GetMd5Hash(sqlArray[0] + sqlArray[1]));
         string done = "<a href='LocalityOverview.aspx'>Afslut</a>";
         if (Session["NewTankInit"].ToString().Equals("Locality"))
         {
